@@ -295,8 +295,6 @@ namespace ATV31Drivev1Services
         /// <returns>true if succeded</returns>
         private bool UpdateDeviceStates()
         {
-            // Never set to true, so SynchronizeStates reports false even when every attribute was
-            // updated.
             bool success = false;
 
             //Iterate device's attributes and update values
@@ -404,7 +402,7 @@ namespace ATV31Drivev1Services
                 isFirstCycle++;
             }
 
-
+            success = true;
             return success;
         }
 
