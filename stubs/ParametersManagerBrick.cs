@@ -26,6 +26,11 @@ namespace ParametersManager.Architecture
             }
         }
 
+        public IEnumerable<KeyValuePair<string, IAttribute>> Attributes
+        {
+            get { return m_Attributes; }
+        }
+
         /// <returns>the attribute, or null for a path the model lacks</returns>
         public IAttribute GetAttribute(string path)
         {
