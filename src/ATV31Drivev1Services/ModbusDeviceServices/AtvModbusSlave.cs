@@ -41,11 +41,12 @@ namespace ATV31Drivev1ModbusDeviceServices
         {
             if (m_Client != null)
                 return true;
+            TcpClient client = null;
             try
             {
                 string[] address = ConnectionId.Split(':', '/');
                 m_UnitId = byte.Parse(address[2]);
-                TcpClient client = new TcpClient();
+                client = new TcpClient();
                 client.ReceiveTimeout = REQUEST_TIME_OUT;
                 client.SendTimeout = REQUEST_TIME_OUT;
                 client.Connect(address[0], int.Parse(address[1]));
@@ -54,6 +55,7 @@ namespace ATV31Drivev1ModbusDeviceServices
             }
             catch (Exception)
             {
+                client?.Close();
                 return false;
             }
         }
