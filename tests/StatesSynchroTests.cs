@@ -139,6 +139,16 @@ namespace Tests
             Assert.Equal(new object[] { true, false }, Cycle());
             Assert.Equal(true, Value(COMMAND + "State_LocalStopActive|ATB#command.state"));
             Assert.Equal("FreeWheel", Value(CURRENT_STATUS));
+
+            // a single cycle out of NST/FST ends the episode; the next one arms a cycle later again
+            m_Drive.Registers[3240] = 0x0002;
+            Cycle();
+            Assert.Equal(false, Value(COMMAND + "State_LocalStopActive|ATB#command.state"));
+            m_Drive.Registers[3240] = 0x0003;
+            Cycle();
+            Assert.Equal(false, Value(COMMAND + "State_LocalStopActive|ATB#command.state"));
+            Cycle();
+            Assert.Equal(true, Value(COMMAND + "State_LocalStopActive|ATB#command.state"));
         }
     }
 }

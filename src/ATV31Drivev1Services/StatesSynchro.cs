@@ -341,7 +341,7 @@ namespace ATV31Drivev1Services
                     }
                     else
                     {
-                        
+                        isDriveInNSTorFST = false;
                         m_SystemDeviceBrick.ParentDevice.ExtraDataParametersManager.GetAttribute("MDL#Environment|CFG#ATVCommandState|PRM#State_LocalStopActive|ATB#command.state").ChangeFrom(this, false);
                         this.isShown = false;
                     }
