@@ -316,7 +316,6 @@ namespace ATV31Drivev1Services
                 // BitConverter on a uint gives four little-endian bytes, so BitArray index n is
                 // bit n of the register, for example index 3 is mask 0x0008.
                 BitArray ETAbits = new BitArray(BitConverter.GetBytes(ETAval));
-                BitArray HMIbits = new BitArray(BitConverter.GetBytes((uint)m_ValueHMIS));
 
                 // Only while connected and not in fault (ETA bit 3 clear) can the local stop be
                 // armed; otherwise it is cleared below.
