@@ -310,12 +310,12 @@ namespace ATV31Drivev1Services
                 */
                 IAttribute driveSTAttribute = m_SystemDeviceBrick.ParentDevice.ExtraDataParametersManager.GetAttribute("MDL#Environment|CFG#States|CFG#DeviceStates|PRM#NotReadyForGatingRequest_FastStop|ATB#value");
 
-                // ETAval starts as ETA for every state and is replaced below for ETI, LRS1 and
+                // registerValue starts as ETA for every state and is replaced below for ETI, LRS1 and
                 // HMIS states, so ETA states need no branch.
-                uint ETAval = m_ValueETA;
+                uint registerValue = m_ValueETA;
                 // BitConverter on a uint gives four little-endian bytes, so BitArray index n is
                 // bit n of the register, for example index 3 is mask 0x0008.
-                BitArray ETAbits = new BitArray(BitConverter.GetBytes(ETAval));
+                BitArray ETAbits = new BitArray(BitConverter.GetBytes(registerValue));
 
                 // Only while connected and not in fault (ETA bit 3 clear) can the local stop be
                 // armed; otherwise it is cleared below.
@@ -366,21 +366,21 @@ namespace ATV31Drivev1Services
 
                 if (state.Value.m_RegisterType == State.eRegisterType.cRegisterETI)
                 {
-                    ETAval = m_ValueETI;
+                    registerValue = m_ValueETI;
                 }
                 else if (state.Value.m_RegisterType == State.eRegisterType.cRegisterLRS1)
                 {
-                    ETAval = m_ValueLRS1;
+                    registerValue = m_ValueLRS1;
                 }
                 if (state.Value.m_RegisterType == State.eRegisterType.HMIS)
                 {
-                    ETAval = m_ValueHMIS;
+                    registerValue = m_ValueHMIS;
                 }
                 // Reset to OFF first so a state that no longer matches is published as false.
                 state.Value.m_Status = State.eStatus.cStatusOff;
 
                 //Store state's value according to attribute's masked value
-                if ((state.Value.m_Mask & ETAval) == state.Value.m_Value)
+                if ((state.Value.m_Mask & registerValue) == state.Value.m_Value)
                     state.Value.m_Status = State.eStatus.cStatusOn;
 
 
