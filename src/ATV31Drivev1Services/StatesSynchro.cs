@@ -295,8 +295,6 @@ namespace ATV31Drivev1Services
         /// <returns>true if succeded</returns>
         private bool UpdateDeviceStates()
         {
-            bool success = false;
-
             //Iterate device's attributes and update values
             foreach (KeyValuePair<string, State> state in m_StatesDevice)
             {
@@ -401,8 +399,7 @@ namespace ATV31Drivev1Services
                 isFirstCycle++;
             }
 
-            success = true;
-            return success;
+            return true;
         }
 
         /// <summary>
